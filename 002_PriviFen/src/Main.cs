@@ -201,10 +201,7 @@ namespace PriviFen
             try
             {
                 IPHostEntry hostEntry = Dns.GetHostEntry("localhost");
-                // Takes the second address that DNS returns for localhost, so the address family
-                // used depends on the order of that list; a list with only one entry throws and
-                // ends up in the outer catch.
-                IPAddress address = hostEntry.AddressList[1];
+                IPAddress address = hostEntry.AddressList[0];
                 // The records application is expected to listen on port 4444.
                 IPEndPoint ipEndPoint = new IPEndPoint(address, 4444);
                 Trace.WriteLine("GARNEVEL: Kommunikation mit Messgerät aufbauen");
