@@ -111,7 +111,8 @@ namespace Tests
                 written.Select(customer => Fields(customer, "Identification", "Name", "City", "Zip", "Street") + ": "
                     + string.Join(", ", Items(customer, "Items").Select(device => Fields(device, "Identification", "Name", "Duttype", "Serialno", "Manufacturer", "ProtectionClass", "Department")))));
             string[] guids = written.SelectMany(customer => Items(customer, "Items").Append(customer)).Select(item => Fields(item, "Guid")).ToArray();
-            Assert.Equal(4, guids.Distinct().Count(guid => Guid.TryParse(guid, out _) && !File.ReadAllText(shipped).Contains(guid)));
+            string shippedText = File.ReadAllText(shipped);
+            Assert.Equal(4, guids.Distinct().Count(guid => Guid.TryParse(guid, out _) && !shippedText.Contains(guid)));
         }
 
         [Fact]
