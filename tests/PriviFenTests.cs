@@ -99,11 +99,14 @@ namespace Tests
         public void ImportsCustomersAndDevicesIntoTheInstrument()
         {
             string instrument = Instrument();
-            string customersFile = Path.Combine(Built.Root, "stubs", "EProtokolle", "customers.json");
+            // The shipped customers three times, more than one receive of 1024 bytes takes.
+            JsonElement[] sent = Items(JsonDocument.Parse(File.ReadAllText(Path.Combine(Built.Root, "stubs", "EProtokolle", "customers.json"))).RootElement, "customers");
+            sent = sent.Concat(sent).Concat(sent).ToArray();
+            string customersFile = Path.GetTempFileName();
+            File.WriteAllText(customersFile, JsonSerializer.Serialize(new { customers = sent }));
 
             Run("SEND \"" + customersFile + "\"", instrument);
 
-            JsonElement[] sent = Items(JsonDocument.Parse(File.ReadAllText(customersFile)).RootElement, "customers");
             JsonElement[] written = Items(JsonDocument.Parse(File.ReadAllText(instrument)).RootElement.GetProperty("Database"), "Customers");
             Assert.Equal(
                 sent.Select(customer => Fields(customer, "identification", "name", "city", "zip", "street") + ": "
@@ -112,7 +115,7 @@ namespace Tests
                     + string.Join(", ", Items(customer, "Items").Select(device => Fields(device, "Identification", "Name", "Duttype", "Serialno", "Manufacturer", "ProtectionClass", "Department")))));
             string[] guids = written.SelectMany(customer => Items(customer, "Items").Append(customer)).Select(item => Fields(item, "Guid")).ToArray();
             string shippedText = File.ReadAllText(shipped);
-            Assert.Equal(4, guids.Distinct().Count(guid => Guid.TryParse(guid, out _) && !shippedText.Contains(guid)));
+            Assert.Equal(guids.Length, guids.Distinct().Count(guid => Guid.TryParse(guid, out _) && !shippedText.Contains(guid)));
         }
 
         [Fact]

@@ -18,19 +18,21 @@ namespace yJarStarter {
 
             // Defaults run the bundled jar with javaw.exe, which shows no console. A properties.yg
             // next to the launcher replaces both: first line is the executable, second line the
-            // arguments.
+            // arguments. An empty first line keeps the defaults.
             if(File.Exists(Application.StartupPath + "/properties.yg"))
                 try{
                     FileStream xml = File.OpenRead(Application.StartupPath + "/properties.yg");
                     StreamReader reader = new StreamReader(xml);
-                    bin = reader.ReadLine();
-                    args2 = reader.ReadLine();
+                    String line = reader.ReadLine();
+                    if(!String.IsNullOrEmpty(line)) {
+                        bin = line;
+                        args2 = reader.ReadLine();
+                    }
                     reader.Close();
                     xml.Close();
                 } catch(Exception) {
-                    // Application.Exit does not leave Main here, so Process.Start still runs with
-                    // whatever values were read before the failure.
                     Application.Exit();
+                    return;
                 }
 
             Process.Start(bin, args2);

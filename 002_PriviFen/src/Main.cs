@@ -142,6 +142,7 @@ namespace PriviFen
             }
             catch (Exception ex)
             {
+                Trace.WriteLine(string.Format("exception : {0}", ex.ToString()));
             }
             if (this._gateway != null)
             {
@@ -205,18 +206,18 @@ namespace PriviFen
                 // The records application is expected to listen on port 4444.
                 IPEndPoint ipEndPoint = new IPEndPoint(address, 4444);
                 Trace.WriteLine("GARNEVEL: Kommunikation mit Messgerät aufbauen");
-                Socket sender = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                using Socket sender = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 try
                 {
                     sender.Connect(ipEndPoint);
-                    Trace.WriteLine("Socket connected to {0} ", sender.RemoteEndPoint.ToString());
+                    Trace.WriteLine(string.Format("Socket connected to {0} ", sender.RemoteEndPoint.ToString()));
                     // The first message tells the records application which instrument type was
                     // found: "SECUTEST" or "notDefined".
                     byte[] bytesToSend = Encoding.UTF8.GetBytes(deviceType);
                     sender.Send(bytesToSend);
                     int recevedData = sender.Receive(bytes);
                     string direction = Encoding.ASCII.GetString(bytes, 0, recevedData);
-                    Trace.WriteLine("GARNEVEL: Direction = {0} ", direction);
+                    Trace.WriteLine(string.Format("GARNEVEL: Direction = {0} ", direction));
                     // Any reply other than exactly "RECEIVE" selects the direction that writes
                     // customers and devices to the instrument.
                     if (direction == "RECEIVE")
@@ -230,20 +231,20 @@ namespace PriviFen
                 }
                 catch (ArgumentNullException ex)
                 {
-                    Trace.WriteLine("ArgumentNullException : {0}", ex.ToString());
+                    Trace.WriteLine(string.Format("ArgumentNullException : {0}", ex.ToString()));
                 }
                 catch (SocketException ex)
                 {
-                    Trace.WriteLine("SocketException: {0}", ex.ToString());
+                    Trace.WriteLine(string.Format("SocketException: {0}", ex.ToString()));
                 }
                 catch (Exception ex)
                 {
-                    Trace.WriteLine("Unexpected exception : {0}", ex.ToString());
+                    Trace.WriteLine(string.Format("Unexpected exception : {0}", ex.ToString()));
                 }
             }
             catch (Exception ex)
             {
-                Trace.WriteLine("exception : {0}", ex.ToString());
+                Trace.WriteLine(string.Format("exception : {0}", ex.ToString()));
             }
         }
         private void sendDataToEProtokolle(Socket sender)
@@ -282,11 +283,21 @@ namespace PriviFen
             byte[] messageBytes = Encoding.UTF8.GetBytes("READY TO RECEIVE");
             sender.Send(messageBytes);
             byte[] bytes = new byte[1024];
-            // A single Receive of at most 1024 bytes is taken as the whole JSON message, so a
-            // longer or split message reaches the deserializer incomplete.
-            int recevedDataLength = sender.Receive(bytes);
-            string recevedData = Encoding.UTF8.GetString(bytes,0, recevedDataLength);
-            Trace.WriteLine("data From EProtokolle = {0}", recevedData);
+            // Receives until the JSON message is complete or the records application closes the
+            // connection.
+            MemoryStream received = new MemoryStream();
+            int recevedDataLength;
+            while ((recevedDataLength = sender.Receive(bytes)) > 0)
+            {
+                received.Write(bytes, 0, recevedDataLength);
+                Utf8JsonReader json = new Utf8JsonReader(received.ToArray(), false, default);
+                if (json.Read() && json.TrySkip())
+                {
+                    break;
+                }
+            }
+            string recevedData = Encoding.UTF8.GetString(received.ToArray());
+            Trace.WriteLine(string.Format("data From EProtokolle = {0}", recevedData));
             // Property names in the JSON must match the lowercase DTO property names exactly,
             // since no naming policy or case-insensitive option is set.
             MeterResultData meterResultData = JsonSerializer.Deserialize<MeterResultData>(recevedData);
