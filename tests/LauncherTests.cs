@@ -16,7 +16,7 @@ namespace Tests
         /// </summary>
         static string Launch(string properties)
         {
-            string launcher = Built.File("001_yJarStarter", "net48", "yJarStarter.exe");
+            string launcher = Built.File("yJarStarter", "net48", "yJarStarter.exe");
             string propertiesFile = Path.Combine(Path.GetDirectoryName(launcher), "properties.yg");
             string bin = Directory.CreateTempSubdirectory().FullName;
             string started = Path.Combine(bin, "started");

@@ -44,7 +44,7 @@ namespace Tests
         {
             using Process standIn = Start(Built.File("stubs/EProtokolle", "net10.0", "EProtokolle.dll"), records, null);
             Assert.Equal("listening on port 4444", standIn.StandardOutput.ReadLine());
-            using Process priviFen = Start(Built.File("002_PriviFen", "net10.0", "PriviFen.dll"), "", instrument);
+            using Process priviFen = Start(Built.File("PriviFen", "net10.0", "PriviFen.dll"), "", instrument);
             Assert.True(priviFen.WaitForExit(30000));
             if (!standIn.WaitForExit(3000))
             {
