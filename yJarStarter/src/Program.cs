@@ -13,29 +13,29 @@ namespace yJarStarter {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            String bin = "javaw.exe";
-            String args2 = "-jar MilaKartenleser.jar";
+            String executable = "javaw.exe";
+            String arguments = "-jar MilaKartenleser.jar";
 
             // Defaults run the bundled jar with javaw.exe, which shows no console. A properties.yg
             // next to the launcher replaces both: first line is the executable, second line the
             // arguments. An empty first line keeps the defaults.
             if(File.Exists(Application.StartupPath + "/properties.yg"))
                 try{
-                    FileStream xml = File.OpenRead(Application.StartupPath + "/properties.yg");
-                    StreamReader reader = new StreamReader(xml);
+                    FileStream propertiesFile = File.OpenRead(Application.StartupPath + "/properties.yg");
+                    StreamReader reader = new StreamReader(propertiesFile);
                     String line = reader.ReadLine();
                     if(!String.IsNullOrEmpty(line)) {
-                        bin = line;
-                        args2 = reader.ReadLine();
+                        executable = line;
+                        arguments = reader.ReadLine();
                     }
                     reader.Close();
-                    xml.Close();
+                    propertiesFile.Close();
                 } catch(Exception) {
                     Application.Exit();
                     return;
                 }
 
-            Process.Start(bin, args2);
+            Process.Start(executable, arguments);
             Application.Exit();
         }
     }
