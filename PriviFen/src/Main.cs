@@ -335,14 +335,14 @@ namespace PriviFen
                     customer.zip = customer1.Zip;
                     customer.devices = new List<DeviceDto>();
                     meterResult.customers.Add(customer);
-                    foreach (object obj1 in (IEnumerable<object>)customer1.Items)
+                    foreach (object customerItem in (IEnumerable<object>)customer1.Items)
                     {
-                    DutTransferObject dut = (DutTransferObject)obj1;
-                        foreach (object obj2 in (IEnumerable<object>)((MeasureableElectricalObjectTransferObject)dut).Items)
+                    DutTransferObject dut = (DutTransferObject)customerItem;
+                        foreach (object dutItem in (IEnumerable<object>)((MeasureableElectricalObjectTransferObject)dut).Items)
                         {
-                            if (obj2 is ComplexMeasurementDefTransferObject)
+                            if (dutItem is ComplexMeasurementDefTransferObject)
                             {
-                                ComplexMeasurementDefTransferObject pruefung = (ComplexMeasurementDefTransferObject)obj2;
+                                ComplexMeasurementDefTransferObject pruefung = (ComplexMeasurementDefTransferObject)dutItem;
                                 // Only tests named "VDE 0702 ZVEH-A" or "VDE 0702 ZVEH-B" are
                                 // exported; devices without such a test are left out, and a device
                                 // with both appears twice.
@@ -374,13 +374,13 @@ namespace PriviFen
                                     measurement.testdate = pruefung.Testtime.ToString();
                                     device.measurments.Add(measurement);
                                     measurement.measurementSteps = new List<MeasurementStepDto>();
-                                    foreach (IMeasurementStepRated measurementStep1 in (IEnumerable<IMeasurementStepRated>)((ComplexMeasurementRatedTransferObject)pruefung).MeasurementStepsRated)
+                                    foreach (IMeasurementStepRated measurementStepRated in (IEnumerable<IMeasurementStepRated>)((ComplexMeasurementRatedTransferObject)pruefung).MeasurementStepsRated)
                                     {
-                                        if (measurementStep1 is MeasurementStepRatedSightcheckTransferObject)
+                                        if (measurementStepRated is MeasurementStepRatedSightcheckTransferObject)
                                         {
                                             // A sight check step yields one step entry per
                                             // question, each with its own result.
-                                            foreach (IMeasurementStepRatedSightcheckQuestion stepRatedSightcheckQuestion in (IEnumerable<IMeasurementStepRatedSightcheckQuestion>)((MeasurementStepRatedSightcheckTransferObject)measurementStep1).MeasurementStepRatedSightcheckQuestion)
+                                            foreach (IMeasurementStepRatedSightcheckQuestion stepRatedSightcheckQuestion in (IEnumerable<IMeasurementStepRatedSightcheckQuestion>)((MeasurementStepRatedSightcheckTransferObject)measurementStepRated).MeasurementStepRatedSightcheckQuestion)
                                             {
                                                 MeasurementStepDto measurementStepParameters = new MeasurementStepDto();
                                                 string question = stepRatedSightcheckQuestion.Question;
@@ -390,9 +390,9 @@ namespace PriviFen
                                                 measurement.measurementSteps.Add(measurementStepParameters);
                                             }
                                         }
-                                        else if (measurementStep1 is MeasurementStepRatedMeasurementTransferObject)
+                                        else if (measurementStepRated is MeasurementStepRatedMeasurementTransferObject)
                                         {
-                                            MeasurementStepRatedMeasurementTransferObject measurementStepRatedMeasurementTransferObject = (MeasurementStepRatedMeasurementTransferObject)measurementStep1;
+                                            MeasurementStepRatedMeasurementTransferObject measurementStepRatedMeasurementTransferObject = (MeasurementStepRatedMeasurementTransferObject)measurementStepRated;
                                             MeasurementStepDto measurementStepParameters = new MeasurementStepDto();
                                             foreach (IMeasurementTupleRated measurementTupleRated in measurementStepRatedMeasurementTransferObject.Items)
                                             {
@@ -428,7 +428,7 @@ namespace PriviFen
                                                     }
                                                 }
                                             }
-                                            string name1 = ((MeasurementStepDefTransferObject)measurementStepRatedMeasurementTransferObject).Name;
+                                            string stepName = ((MeasurementStepDefTransferObject)measurementStepRatedMeasurementTransferObject).Name;
                                             MeasurementResult result = ((MeasurementStepRatedTransferObject)measurementStepRatedMeasurementTransferObject).Result;
                                             string str7 = result.ToString();
                                             foreach (IMeasurementStepParameter measurementStepParameter in ((MeasurementStepDefTransferObject)measurementStepRatedMeasurementTransferObject)
@@ -439,17 +439,17 @@ namespace PriviFen
                                                 // its name.
                                                 if (((IMeasurementParameterDef)measurementStepParameter).Value == "SECUTEST_TS1100")
                                                 {
-                                                    name1 = name1 + " umgepolt";
+                                                    stepName = stepName + " umgepolt";
                                                 }
                                             }
-                                        measurementStepParameters.name = name1;
+                                        measurementStepParameters.name = stepName;
                                         measurementStepParameters.result = str7.ToString();
 
                                         measurement.measurementSteps.Add(measurementStepParameters);
                                         }
-                                        else if (measurementStep1 is MeasurementStepRatedControlTransferObject)
+                                        else if (measurementStepRated is MeasurementStepRatedControlTransferObject)
                                         {
-                                            MeasurementStepRatedControlTransferObject measurementStepRatedControl = (MeasurementStepRatedControlTransferObject)measurementStep1;
+                                            MeasurementStepRatedControlTransferObject measurementStepRatedControl = (MeasurementStepRatedControlTransferObject)measurementStepRated;
 
                                             MeasurementStepDto measurementStepParameters = new MeasurementStepDto();
                                             MeasurementResult result = ((MeasurementStepRatedTransferObject)measurementStepRatedControl).Result;
