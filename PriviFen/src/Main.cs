@@ -138,7 +138,7 @@ namespace PriviFen
             int cnt = 0;
             try
             {
-                this._gateway = (DeviceGateway)GM.IZYIONIQ.DeviceGateway.DeviceGateway.GetInstance;
+                this._gateway = DeviceGateway.GetInstance;
             }
             catch (Exception ex)
             {
@@ -148,9 +148,9 @@ namespace PriviFen
             {
                 // The handler runs on a gateway thread and sets stopFlag, which is read by the
                 // polling loop.
-                this._gateway.ConnectionsChanged += (EventHandler<IConnectionsChangedEventArgs>)((sender, eventArgs) =>
+                this._gateway.ConnectionsChanged += (sender, eventArgs) =>
                 {
-                    Program._connectedDevices = (IEnumerable<IHardwareDevice>)eventArgs.HardwareDevices.ToList<IHardwareDevice>();
+                    Program._connectedDevices = eventArgs.HardwareDevices.ToList();
                     foreach (IHardwareDevice _connectedDevice in Program._connectedDevices)
                     {
                         // Every connected device with a serial number is registered, so with
@@ -172,7 +172,7 @@ namespace PriviFen
                     {
                         stopFlag = true;
                     }
-                });
+                };
                 while (!stopFlag)
                 {
                     cnt++;
@@ -319,13 +319,13 @@ namespace PriviFen
                 // Only the first test equipment entry supplies the tester manufacturer, type and
                 // calibration date written on every device.
                 IList<ITestEquipment> testEquipments = ((DeviceDataTransferObject)deviceData).TestEquipments;
-                TestEquipmentTransferObject testEquipment = (TestEquipmentTransferObject)null;
+                TestEquipmentTransferObject testEquipment = null;
             if (testEquipments != null && testEquipments.Count > 0)
                 testEquipment = (TestEquipmentTransferObject)testEquipments[0];
             MeterResultData meterResult = new MeterResultData();
            meterResult.customers = new List<Customer>();
             Trace.WriteLine("GARNEVEL: Read customers ");
-            foreach (ICustomer customer1 in (IEnumerable<ICustomer>)customers)
+            foreach (ICustomer customer1 in customers)
                 {
                     Customer customer = new Customer();
                     customer.name = customer1.Name;
@@ -335,10 +335,10 @@ namespace PriviFen
                     customer.zip = customer1.Zip;
                     customer.devices = new List<DeviceDto>();
                     meterResult.customers.Add(customer);
-                    foreach (object customerItem in (IEnumerable<object>)customer1.Items)
+                    foreach (object customerItem in customer1.Items)
                     {
                     DutTransferObject dut = (DutTransferObject)customerItem;
-                        foreach (object dutItem in (IEnumerable<object>)((MeasureableElectricalObjectTransferObject)dut).Items)
+                        foreach (object dutItem in dut.Items)
                         {
                             if (dutItem is ComplexMeasurementDefTransferObject)
                             {
@@ -374,13 +374,13 @@ namespace PriviFen
                                     measurement.testdate = pruefung.Testtime.ToString();
                                     device.measurments.Add(measurement);
                                     measurement.measurementSteps = new List<MeasurementStepDto>();
-                                    foreach (IMeasurementStepRated measurementStepRated in (IEnumerable<IMeasurementStepRated>)((ComplexMeasurementRatedTransferObject)pruefung).MeasurementStepsRated)
+                                    foreach (IMeasurementStepRated measurementStepRated in ((ComplexMeasurementRatedTransferObject)pruefung).MeasurementStepsRated)
                                     {
                                         if (measurementStepRated is MeasurementStepRatedSightcheckTransferObject)
                                         {
                                             // A sight check step yields one step entry per
                                             // question, each with its own result.
-                                            foreach (IMeasurementStepRatedSightcheckQuestion stepRatedSightcheckQuestion in (IEnumerable<IMeasurementStepRatedSightcheckQuestion>)((MeasurementStepRatedSightcheckTransferObject)measurementStepRated).MeasurementStepRatedSightcheckQuestion)
+                                            foreach (IMeasurementStepRatedSightcheckQuestion stepRatedSightcheckQuestion in ((MeasurementStepRatedSightcheckTransferObject)measurementStepRated).MeasurementStepRatedSightcheckQuestion)
                                             {
                                                 MeasurementStepDto measurementStepParameters = new MeasurementStepDto();
                                                 string question = stepRatedSightcheckQuestion.Question;
@@ -428,9 +428,8 @@ namespace PriviFen
                                                     }
                                                 }
                                             }
-                                            string stepName = ((MeasurementStepDefTransferObject)measurementStepRatedMeasurementTransferObject).Name;
+                                            string stepName = measurementStepRatedMeasurementTransferObject.Name;
                                             MeasurementResult result = ((MeasurementStepRatedTransferObject)measurementStepRatedMeasurementTransferObject).Result;
-                                            string str7 = result.ToString();
                                             foreach (IMeasurementStepParameter measurementStepParameter in ((MeasurementStepDefTransferObject)measurementStepRatedMeasurementTransferObject)
                                                 .MeasurementStepParameter)
                                             {
@@ -443,7 +442,7 @@ namespace PriviFen
                                                 }
                                             }
                                         measurementStepParameters.name = stepName;
-                                        measurementStepParameters.result = str7.ToString();
+                                        measurementStepParameters.result = result.ToString();
 
                                         measurement.measurementSteps.Add(measurementStepParameters);
                                         }
